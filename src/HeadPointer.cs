@@ -1,0 +1,246 @@
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+namespace ExpSuite
+{
+    internal static class HeadPointer
+    {
+        private static System.Threading.Timer mTimer;
+
+        // GetResponse fills sAzi And sEle with the result Of the last response message.
+        // This function Is called immediately after the interrogation. It waits For the
+        // response. Since all the commands before share the same callback it can be assumed
+        // that gszViWoResponse contains the last response message.
+        public static string GetResponse(ref double sAzi, ref double sEle)
+        {
+            Tracker.TrackerSensor sResult  = default;
+
+            // A non-empty string from GetCurrentValues counts as a failure and is reported as a
+            // tracker time-out. The -200 argument is passed as given.
+            if (Strings.Len(Tracker.GetCurrentValues(-200, 0, ref sResult)) > 0)
+            {
+                return "Tracker time out";
+            }
+            else
+            {
+                // The tracker's angles are negated before use, and % keeps the sign, so the result
+                // lies in -360..360 rather than being wrapped to ±180.
+                sAzi = (double)(-sResult.sngA) % 360.0d;
+                sEle = (double)(-sResult.sngE) % 360.0d;
+                return (string)"";
+            }
+        }
+
+
+        public static string SetState(ref string szState)
+        {
+            int lIndex;
+
+            if (!ViWo.gblnViWoLoaded)
+                return (string)"";
+            lIndex = ViWo.GetParameterIndex("CROSSHAIR: COLOR " + szState);
+            if (lIndex < 0)
+            {
+                return (string)"Parameter not found";
+            }
+            else
+            {
+                ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
+                return (string)"";
+            }
+        }
+
+
+        public static void Prepare(ref string szText)
+        {
+            string szState;
+
+            // Only one pointer is active at a time. Hiding the hand pointer also removes its
+            // callback before this one is installed.
+            HandPointer.Hide();
+            Auxi.OSDText(ref szText);
+            szState = "OK";
+            SetState(ref szState);
+            Show();
+            {
+                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
+                withBlock.SetOnResponseCallback(new FWintern.OnResponseDelegate(OnResponse));
+            }
+        }
+
+
+        public static string Show()
+        {
+            int lIndex;
+
+            if (!ViWo.gblnViWoLoaded)
+                return (string)"";
+            lIndex = ViWo.GetParameterIndex("CROSSHAIR: SHOW CIRCLE");
+            if (lIndex < 0)
+            {
+                return (string)"Parameter not found";
+            }
+            else
+            {
+                ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(1);
+                ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
+                ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
+                return (string)"";
+            }
+        }
+
+
+        public static string Hide()
+        {
+            int lIndex;
+            {
+                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
+                // The callback is removed before the ViWo check, so this happens even in test
+                // mode.
+                withBlock.SetOnResponseCallback(null);
+            }
+
+            if (!ViWo.gblnViWoLoaded)
+                return (string)"";
+            lIndex = ViWo.GetParameterIndex("CROSSHAIR: SHOW CIRCLE");
+            if (lIndex < 0)
+            {
+                return (string)"Parameter not found";
+            }
+            else
+            {
+                ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(0);
+                ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
+                ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
+                return (string)"";
+            }
+        }
+
+
+        public static void OnResponse(int lResponse)
+        {
+            Tracker.TrackerSensor sResult = default;
+            // The tracker is polled on each response and the result is discarded.
+            Tracker.GetCurrentValues(0, 0, ref sResult);
+        }
+
+
+        public static int CheckOrientation(ref string szErr, ref double sAzi, ref double sEle)
+        {
+            Tracker.TrackerSensor sResult =  default;
+            double sngA;
+            double sngE;
+
+            // On a time-out the method returns 1 with szErr set, so callers must check szErr to
+            // tell a failure from success.
+            if (Strings.Len(Tracker.GetCurrentValues(-200, 0, ref sResult)) > 0)
+            {
+                szErr = "Tracker time out";
+            }
+            else
+            {
+                // Subtract the target direction and wrap into -180..180, as for the hand pointer.
+                // For example, a reading of -5 against a target of 355 gives -360, which % turns
+                // into 0.
+                sngA = (Conversion.Val(-sResult.sngA) - sAzi) % 360.0d;
+                sngE = (Conversion.Val(-sResult.sngE) - sEle) % 360.0d;
+                if (sngA > 180.0d)
+                    sngA = sngA - 360.0d;
+                else if (sngA < -180.0d)
+                    sngA = sngA + 360.0d;
+                if (sngE > 180.0d)
+                    sngE = sngE - 360.0d;
+                else if (sngE < -180.0d)
+                    sngE = sngE + 360.0d;
+                // gbtlTrackerMin and gbtlTrackerMax are often invalid, since they are not loaded. If the corresponing flag is not set, set the values to 
+                // the actual coordinates.
+
+                double sngMinA;
+                // The head pointer uses entry 0 of the tracker limits. An unset flag (8 for
+                // azimuth, 16 for elevation) means that axis always passes.
+                if ((INISettings.gtsTrackerMin[0].lStatus & 8) != 0)
+                {
+                    sngMinA = INISettings.gtsTrackerMin[0].sngA;
+                }
+                else
+                {
+                    sngMinA = sngA;
+                }
+                double sngMinE;
+                if ((INISettings.gtsTrackerMin[0].lStatus & 16) != 0)
+                {
+                    sngMinE = INISettings.gtsTrackerMin[0].sngE;
+                }
+                else
+                {
+                    sngMinE = sngE;
+                }
+                double sngMaxA;
+                if ((INISettings.gtsTrackerMax[0].lStatus & 8) != 0)
+                {
+                    sngMaxA = INISettings.gtsTrackerMax[0].sngA;
+                }
+                else
+                {
+                    sngMaxA = sngA;
+                }
+                double sngMaxE;
+                if ((INISettings.gtsTrackerMax[0].lStatus & 16) != 0)
+                {
+                    sngMaxE = INISettings.gtsTrackerMax[0].sngE;
+                }
+                else
+                {
+                    sngMaxE = sngE;
+                }
+
+                // A violation flashes the crosshair to ERROR and returns 0. Unlike the hand
+                // pointer, szErr is left as the caller passed it.
+                if (sngA > sngMaxA | sngA < sngMinA | sngE > sngMaxE | sngE < sngMinE)
+                {
+                    string szState = "ERROR";
+                    SetState(ref szState);
+                    TimerStop();
+                    TimerStart(300);
+                    return (int)0;
+                }
+                else
+                {
+                    szErr = "";
+                    return (int)1;
+                }
+            }
+
+            return (int)1;
+        }
+
+
+        private static void TimerElapsed(object stateInfo)
+        {
+            TimerStop();
+            string szState = "OK";
+            SetState(ref szState);
+        }
+
+        private static void TimerStart(int lTimeOut)
+        {
+            {
+                TimerStop();
+                var stcbTCB = new TimerCallback(TimerElapsed);
+                // This is a one-shot reset to OK after lTimeOut ms, running on a thread-pool
+                // thread. Restarting it disposes the previous timer first.
+                mTimer = new System.Threading.Timer(stcbTCB, null, lTimeOut, System.Threading.Timeout.Infinite);
+            }
+        }
+
+        private static void TimerStop()
+        {
+            if (!Information.IsNothing(mTimer))
+            {
+                mTimer.Dispose();
+                mTimer = null;
+            }
+        }
+    }
+}
