@@ -43,7 +43,7 @@ namespace ExpSuite
 			INISettings.glExpHUIID = 0;
 			if(INISettings.glExpType >= 3)
 			{
-				if(ExpSuite.FWintern.ItemList.get_ColCaption(3) != "HRTF Set")
+				if(ExpSuite.FWintern.ItemList.get_ColCaption(3) != "Map Index")
 				{
 					ExpSuite.FWintern.ItemList.Reset();
 					ExpSuite.FWintern.ItemList.AddCol("Index", clsItemList.ItemListFlags.ifIndex, "", 0, 0);

@@ -9,8 +9,8 @@ namespace ExpSuite
     internal sealed class Create
     {
         /// <summary>
-        /// lRow is not used in the name. Azimuth and elevation are cut to 7 characters, so angle
-        /// lists that only differ past that point map to the same file name.
+        /// lRow is not used in the name. Azimuth and elevation are used in full, so angle lists
+        /// that differ anywhere map to different file names.
         /// </summary>
         public static string FileName(ref int lRow, ref string szAzi, ref string szEle, string szHRTF, string szSound)
         {
@@ -27,15 +27,14 @@ namespace ExpSuite
                 szSound = Strings.Replace(szSound, ".wav", "", 1, -1, CompareMethod.Binary);
                 szHRTF = Strings.Replace(szHRTF, @"\", "#", 1, -1, CompareMethod.Binary);
                 szHRTF = Strings.Replace(szHRTF, ".mat", "", 1, -1, CompareMethod.Binary);
-                FileName = (INISettings.gszExpID + "_" + szSound + "a" + Strings.Mid(szAzi, 1, 7) + "e" + Strings.Mid(szEle, 1, 7) + "_" + szHRTF);
+                FileName = (INISettings.gszExpID + "_" + szSound + "a" + szAzi + "e" + szEle + "_" + szHRTF);
             }
             return FileName;
         }
 
 
         /// <summary>
-        /// Unlike FileName, azimuth and elevation are used here in full, without the 7-character
-        /// cut.
+        /// As in FileName, azimuth and elevation are used here in full.
         /// </summary>
         public static string FileNameCH(ref int lRow, ref string szAzi, ref string szEle, string szHRTF, string szSound, ref int lNChannels, ref int[] lCorners,
             ref int lFLower, ref int lFUpper)
@@ -73,12 +72,14 @@ namespace ExpSuite
             return FileName;
         }
 
-        public static string FileNameGPT(ref int lNumChan, ref int lGaussRate, ref double sAlpha)
+        public static string FileNameGPT(ref int lNumChan, ref int lGaussRate, ref double sAlpha, ref int lFLower, ref int lFUpper)
         {
             string FileNameGPT;
             // Alpha is scaled by 100 for the name, e.g. 0.25 gives "_A25"; log12er sets alpha to
-            // -1, which gives "_A-100".
-            FileNameGPT = "N" + Proc.TStr(lNumChan) + "_GR" + Proc.TStr(lGaussRate) + "_A" + Proc.TStr(100.0 * sAlpha) + ".mat";
+            // -1, which gives "_A-100". The frequency range is part of the name, so a new range
+            // gets a parameter file of its own.
+            FileNameGPT = "N" + Proc.TStr(lNumChan) + "_GR" + Proc.TStr(lGaussRate) + "_A" + Proc.TStr(100.0 * sAlpha) +
+                "_FLow" + Proc.TStr(lFLower) + "_FUp" + Proc.TStr(lFUpper) + ".mat";
             return FileNameGPT;
         }
 
@@ -161,7 +162,7 @@ namespace ExpSuite
                     // Only the log12er map uses an alpha of -1; every other map takes the
                     // configured alpha.
                     if (Operators.CompareString(
-                            Strings.LCase(Strings.Trim(FWintern.ItemList.Item(FWintern.ItemList.ItemIndex, "Map Index"))), "log12er", false) == 0)
+                            Strings.LCase(Strings.Trim(FWintern.ItemList.Item(lRow, "Map Index"))), "log12er", false) == 0)
                     {
                         sAlpha = -1.0;
                     }
@@ -171,7 +172,7 @@ namespace ExpSuite
                     }
                     int lGaussRate = Config.glGaussRate;
                     if (Operators.CompareString(
-                            Strings.LCase(Strings.Trim(FWintern.ItemList.Item(FWintern.ItemList.ItemIndex, "Map Index"))), "ref", false) == 0)
+                            Strings.LCase(Strings.Trim(FWintern.ItemList.Item(lRow, "Map Index"))), "ref", false) == 0)
                     {
                         szOutputfn0 = Create.FileName(ref lRow, ref szAzi, ref szEle, szHRTF, szSound) + "_L";
                         szOutputfn0 = STIM.AppendExtension(szOutputfn0);
@@ -239,17 +240,13 @@ namespace ExpSuite
                             chnlearr += "]";
 
                             szWorkDir = STIM.WorkDir;
-                            string szGPTFileName = Create.FileNameGPT(ref lNChannels, ref lGaussRate, ref sAlpha);
+                            string szGPTFileName = Create.FileNameGPT(ref lNChannels, ref lGaussRate, ref sAlpha, ref lLowerFreq, ref lUpperFreq);
 
                             // A parameter file that already exists in the work folder is loaded
-                            // instead of regenerated. Its name holds only channel count, Gauss
-                            // rate and alpha, so a change to the frequency range alone reuses the
-                            // old file.
+                            // from there instead of regenerated.
                             if (Strings.Len(FileSystem.Dir(szWorkDir + @"\" + szGPTFileName, Microsoft.VisualBasic.FileAttribute.Normal)) > 0)
                             {
-                                // The load uses the bare file name, not the work-folder path
-                                // checked above, so it depends on the engine's current folder.
-                                szErr = STIM.Matlab("load('" + szGPTFileName + "');");
+                                szErr = STIM.Matlab("load('" + szWorkDir + @"\" + szGPTFileName + "');");
                             }
                             else
                             {
@@ -359,9 +356,7 @@ namespace ExpSuite
                     if (INISettings.glExpType > 2)
                     {
                         string szMap;
-                        // The map is read from the current item (ItemIndex), not from lRow, so it
-                        // matches lRow only when those two are the same row.
-                        szAmp = Strings.LCase(Strings.Trim(itm.Item(itm.ItemIndex, "Map Index")));
+                        szAmp = Strings.LCase(Strings.Trim(itm.Item(lRow, "Map Index")));
                         // "ref" leaves lCorners and lNChannels unchanged; CreateStimulus renders
                         // without channels in that case.
                         if ((Operators.CompareString(szAmp, "ref", false) == 0))
@@ -576,7 +571,7 @@ namespace ExpSuite
                         else
                         {
 
-                            szAmp = itm.Item(itm.ItemIndex, "Map Index");
+                            szAmp = itm.Item(lRow, "Map Index");
                             int lMapIndex;
                             if (Information.IsNumeric(szAmp))
                             {
@@ -618,12 +613,11 @@ namespace ExpSuite
                                     return szMsg;
                                 }
                             }
-                            // Equal neighbouring corners pass this check; only a decrease is
-                            // refused.
+                            // Equal neighbouring corners are refused as well as a decrease.
                             var loopTo5 = lNChannels - 1;
                             for (int j = 0; j <= loopTo5; j++)
                             {
-                                if ((lCorners[j + 1] < lCorners[j]))
+                                if ((lCorners[j + 1] <= lCorners[j]))
                                 {
                                     szMsg = "Please enter corner frequencies in increasing order.";
                                     return szMsg;
