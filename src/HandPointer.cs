@@ -9,6 +9,7 @@ namespace ExpSuite
     internal static class HandPointer
     {
         private static System.Threading.Timer mTimer;
+        private static readonly object mTimerLock = new object();
 
         // GetResponse fills sAzi and sEle with the result of the last response message.
         // This function is called immediately after the interrogation. It waits for the
@@ -253,9 +254,12 @@ namespace ExpSuite
                     // that resets it to OK. A new violation restarts the timer, so the colour
                     // stays ERROR while violations keep arriving.
                     szState = "ERROR";
-                    SetState(ref szState);
-                    TimerStop();
-                    TimerStart(300);
+                    lock (mTimerLock)
+                    {
+                        SetState(ref szState);
+                        TimerStop();
+                        TimerStart(300);
+                    }
                     szErr = "";
                     return 0;
                 }
@@ -272,9 +276,15 @@ namespace ExpSuite
         {
             string szState;
 
-            TimerStop();
-            szState = "OK";
-            SetState(ref szState);
+            lock (mTimerLock)
+            {
+                // A timer that was restarted while this callback waited is left running.
+                if (stateInfo != mTimer)
+                    return;
+                TimerStop();
+                szState = "OK";
+                SetState(ref szState);
+            }
         }
 
         private static void TimerStart(int lTimeOut)
@@ -285,8 +295,9 @@ namespace ExpSuite
             TimerStop();
             stcbTCB = new TimerCallback(TimerElapsed);
             // This is a one-shot timer that fires once after lTimeOut ms. It runs on a thread-pool
-            // thread, so TimerElapsed sets the state off the UI thread.
-            mTimer = new System.Threading.Timer(stcbTCB, null, lTimeOut, System.Threading.Timeout.Infinite);
+            // thread with the timer as its state, so TimerElapsed sets the state off the UI thread.
+            mTimer = new System.Threading.Timer(stcbTCB);
+            mTimer.Change(lTimeOut, System.Threading.Timeout.Infinite);
         }
 
         private static void TimerStop()

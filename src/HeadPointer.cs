@@ -7,6 +7,7 @@ namespace ExpSuite
     internal static class HeadPointer
     {
         private static System.Threading.Timer mTimer;
+        private static readonly object mTimerLock = new object();
 
         // GetResponse fills sAzi And sEle with the result Of the last response message.
         // This function Is called immediately after the interrogation. It waits For the
@@ -200,9 +201,12 @@ namespace ExpSuite
                 if (sngA > sngMaxA | sngA < sngMinA | sngE > sngMaxE | sngE < sngMinE)
                 {
                     string szState = "ERROR";
-                    SetState(ref szState);
-                    TimerStop();
-                    TimerStart(300);
+                    lock (mTimerLock)
+                    {
+                        SetState(ref szState);
+                        TimerStop();
+                        TimerStart(300);
+                    }
                     return (int)0;
                 }
                 else
@@ -218,9 +222,15 @@ namespace ExpSuite
 
         private static void TimerElapsed(object stateInfo)
         {
-            TimerStop();
-            string szState = "OK";
-            SetState(ref szState);
+            lock (mTimerLock)
+            {
+                // A timer that was restarted while this callback waited is left running.
+                if (stateInfo != mTimer)
+                    return;
+                TimerStop();
+                string szState = "OK";
+                SetState(ref szState);
+            }
         }
 
         private static void TimerStart(int lTimeOut)
@@ -229,8 +239,9 @@ namespace ExpSuite
                 TimerStop();
                 var stcbTCB = new TimerCallback(TimerElapsed);
                 // This is a one-shot reset to OK after lTimeOut ms, running on a thread-pool
-                // thread. Restarting it disposes the previous timer first.
-                mTimer = new System.Threading.Timer(stcbTCB, null, lTimeOut, System.Threading.Timeout.Infinite);
+                // thread with the timer as its state. Restarting it disposes the previous timer first.
+                mTimer = new System.Threading.Timer(stcbTCB);
+                mTimer.Change(lTimeOut, System.Threading.Timeout.Infinite);
             }
         }
 

@@ -254,15 +254,21 @@ namespace ExpSuite
                                    "," + Proc.TStr(lUpperFreq) + "," + Proc.TStr(sAlpha) + "," + Proc.TStr(lGaussRate) + ",stimPar);");
                             }
 
+                            if (Strings.InStr(1, szErr, "???", CompareMethod.Binary) > 0)
+                            {
+                                szErr = "GETVocoder/load cannot proceed:\r\n" + szErr;
+                                return "Experiment Error: " + szErr;
+                            }
+
                             // The left ear is rendered first and creates outch; the right ear then
                             // writes row 2 of the same outch, so this order must be kept.
                             szErr = STIM.Matlab("outch=channelize('" + STIM.WorkDir + @"\" + MatlabString(szOutputfn0) + "',h(:,1),h0(:,1),in," + Proc.TStr(lNChannels) + "," + chnlearr + "'," +
                                  "syncrnfreq,GETtrain,stimPar," + Proc.TStr(Config.gsScaling) + "," +
                                  Proc.TStr(Math.Round(INISettings.gsFadeIn * INISettings.glSamplingRate / 1000.0)) + "," + Proc.TStr(Math.Round(INISettings.gsFadeOut * INISettings.glSamplingRate / 1000.0)) + ");");
 
-                            // Only output containing "???" counts as a failure here, unlike the
-                            // Len check after the other engine calls, so other output from
-                            // channelize does not stop the run.
+                            // Only output containing "???" counts as a failure of the vocoder calls,
+                            // unlike the Len check after the engine calls above, so other output
+                            // from GETVocoder and channelize does not stop the run.
                             if (Strings.InStr(1, szErr, "???", CompareMethod.Binary) > 0)
                             {
                                 szErr = "Channelize/left cannot proceed:\r\n" + szErr;

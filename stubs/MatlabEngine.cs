@@ -68,7 +68,10 @@ namespace ExpSuite.Stubs
                 case "load":
                     if (!Exists(args, 0))
                         return Missing(args);
-                    foreach (string szVariable in File.ReadAllText(Text(args[0])).Split(' '))
+                    string szSaved = File.ReadAllText(Text(args[0]));
+                    if (szSaved.Length == 0)
+                        return "??? Unable to read file '" + Text(args[0]) + "': not a MAT-file.";
+                    foreach (string szVariable in szSaved.Split(' '))
                         mVariables[szVariable] = "";
                     break;
                 case "channelize":

@@ -66,10 +66,13 @@ namespace ExpSuite.Tests
             AddRow("hrtf.mat", "10 x", "Log3");
             AddRow("hrtf.mat", "10", "2");
             AddRow("hrtf.mat", "10", "1");
+            AddRow("hrtf.mat", "10", "Log6");
+            File.WriteAllText("work/N6_GR1000_A33_FLow300_FUp8500.mat", "");
             Assert.StartsWith("Experiment Error: File name of the HRTF set required.", CreateStimulus(0));
             Assert.Contains("value 2 must be a valid numeric.", CreateStimulus(1));
             Assert.Equal("Experiment Error: Map index out of bounds.", CreateStimulus(2));
             Assert.Equal("Experiment Error: Please enter corner frequencies in increasing order.", CreateStimulus(3));
+            Assert.StartsWith("Experiment Error: GETVocoder/load cannot proceed:", CreateStimulus(4));
         }
     }
 }
