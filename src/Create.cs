@@ -225,7 +225,7 @@ namespace ExpSuite
                                 return "Experiment Error: " + szErr;
                             }
 
-                            string chnlearr = "[";
+                            string szCornerVector = "[";
                             // Zero entries are skipped, so the trailing zeros left in lCorners by
                             // a shorter map never reach the engine. A zero corner in a user map is
                             // dropped the same way.
@@ -233,11 +233,11 @@ namespace ExpSuite
                             {
                                 if (lCorners[lChannel] > 0)
                                 {
-                                    chnlearr = chnlearr + " " + Proc.TStr(lCorners[lChannel]);
+                                    szCornerVector = szCornerVector + " " + Proc.TStr(lCorners[lChannel]);
                                 }
                             }
 
-                            chnlearr += "]";
+                            szCornerVector += "]";
 
                             szWorkDir = STIM.WorkDir;
                             string szGPTFileName = Create.FileNameGPT(ref lNChannels, ref lGaussRate, ref sAlpha, ref lLowerFreq, ref lUpperFreq);
@@ -262,7 +262,7 @@ namespace ExpSuite
 
                             // The left ear is rendered first and creates outch; the right ear then
                             // writes row 2 of the same outch, so this order must be kept.
-                            szErr = STIM.Matlab("outch=channelize('" + STIM.WorkDir + @"\" + MatlabString(szOutputfn0) + "',h(:,1),h0(:,1),in," + Proc.TStr(lNChannels) + "," + chnlearr + "'," +
+                            szErr = STIM.Matlab("outch=channelize('" + STIM.WorkDir + @"\" + MatlabString(szOutputfn0) + "',h(:,1),h0(:,1),in," + Proc.TStr(lNChannels) + "," + szCornerVector + "'," +
                                  "syncrnfreq,GETtrain,stimPar," + Proc.TStr(Config.gsScaling) + "," +
                                  Proc.TStr(Math.Round(INISettings.gsFadeIn * INISettings.glSamplingRate / 1000.0)) + "," + Proc.TStr(Math.Round(INISettings.gsFadeOut * INISettings.glSamplingRate / 1000.0)) + ");");
 
@@ -275,7 +275,7 @@ namespace ExpSuite
                                 return "Experiment Error: " + szErr;
                             }
 
-                            szErr = STIM.Matlab("outch(2,:)=channelize('" + STIM.WorkDir + @"\" + MatlabString(szOutputfn1) + "',h(:,2),h0(:,2),in," + Proc.TStr(lNChannels) + "," + chnlearr + "'," +
+                            szErr = STIM.Matlab("outch(2,:)=channelize('" + STIM.WorkDir + @"\" + MatlabString(szOutputfn1) + "',h(:,2),h0(:,2),in," + Proc.TStr(lNChannels) + "," + szCornerVector + "'," +
                                  "syncrnfreq,GETtrain,stimPar," + Proc.TStr(Config.gsScaling) + "," +
                                  Proc.TStr(Math.Round(INISettings.gsFadeIn * INISettings.glSamplingRate / 1000.0)) + "," + Proc.TStr(Math.Round(INISettings.gsFadeOut * INISettings.glSamplingRate / 1000.0)) + ");");
 
@@ -295,7 +295,7 @@ namespace ExpSuite
 
         public static string GetData(ref int lRow, ref string szAzimuth, ref string szEle, ref string szHRTF, ref string szSound, ref double sAmp, ref int lNChannels, ref int[] lCorners)
         {
-            string szAmp;
+            string szMapIndex;
             string[] v;
             string szMsg = "";
             clsItemList itm;
@@ -362,13 +362,13 @@ namespace ExpSuite
                     if (INISettings.glExpType > 2)
                     {
                         string szMap;
-                        szAmp = Strings.LCase(Strings.Trim(itm.Item(lRow, "Map Index")));
+                        szMapIndex = Strings.LCase(Strings.Trim(itm.Item(lRow, "Map Index")));
                         // "ref" leaves lCorners and lNChannels unchanged; CreateStimulus renders
                         // without channels in that case.
-                        if ((Operators.CompareString(szAmp, "ref", false) == 0))
+                        if ((Operators.CompareString(szMapIndex, "ref", false) == 0))
                         {
                         }
-                        else if ((Operators.CompareString(szAmp, "log3", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log3", false) == 0))
                         {
                             // Each named map fills indices 0..24 and zeroes the slots it does not
                             // use, so nothing stays from an earlier map. lNChannels is the band
@@ -400,7 +400,7 @@ namespace ExpSuite
                             lCorners[24] = 0;
                             lNChannels = 3;
                         }
-                        else if ((Operators.CompareString(szAmp, "log6", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log6", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 582;
@@ -429,7 +429,7 @@ namespace ExpSuite
                             lCorners[24] = 0;
                             lNChannels = 6;
                         }
-                        else if ((Operators.CompareString(szAmp, "log9", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log9", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 467;
@@ -458,7 +458,7 @@ namespace ExpSuite
                             lCorners[24] = 0;
                             lNChannels = 9;
                         }
-                        else if ((Operators.CompareString(szAmp, "log12", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log12", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 418;
@@ -487,7 +487,7 @@ namespace ExpSuite
                             lCorners[24] = 0;
                             lNChannels = 12;
                         }
-                        else if ((Operators.CompareString(szAmp, "log18", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log18", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 374;
@@ -516,7 +516,7 @@ namespace ExpSuite
                             lCorners[24] = 0;
                             lNChannels = 18;
                         }
-                        else if ((Operators.CompareString(szAmp, "log24", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log24", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 354;
@@ -545,7 +545,7 @@ namespace ExpSuite
                             lCorners[24] = 16000;
                             lNChannels = 24;
                         }
-                        else if ((Operators.CompareString(szAmp, "log12er", false) == 0))
+                        else if ((Operators.CompareString(szMapIndex, "log12er", false) == 0))
                         {
                             lCorners[0] = 300;
                             lCorners[1] = 396;
@@ -577,11 +577,11 @@ namespace ExpSuite
                         else
                         {
 
-                            szAmp = itm.Item(lRow, "Map Index");
+                            szMapIndex = itm.Item(lRow, "Map Index");
                             int lMapIndex;
-                            if (Information.IsNumeric(szAmp))
+                            if (Information.IsNumeric(szMapIndex))
                             {
-                                lMapIndex = (int)Math.Round(Conversion.Val(szAmp) - 1.0);
+                                lMapIndex = (int)Math.Round(Conversion.Val(szMapIndex) - 1.0);
                                 // The map index is 1-based in the item list and 0-based in gMap,
                                 // e.g. "1" selects gMap[0].
                                 if (lMapIndex > Config.gMap.Length - 1 | lMapIndex < 0)
