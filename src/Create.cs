@@ -5,8 +5,7 @@ using System.Windows.Forms;
 
 namespace ExpSuite
 {
-    [StandardModule]
-    internal sealed class Create
+    internal static class Create
     {
         /// <summary>
         /// lRow is not used in the name. Azimuth and elevation are used in full, so angle lists
@@ -14,10 +13,9 @@ namespace ExpSuite
         /// </summary>
         public static string FileName(ref int lRow, ref string szAzi, ref string szEle, string szHRTF, string szSound)
         {
-            string FileName;
             if ((Strings.InStr(1, szHRTF, "?", CompareMethod.Binary) > 0))
             {
-                FileName = (INISettings.gszExpID + ("_" + szSound));
+                return INISettings.gszExpID + "_" + szSound;
             }
             else
             {
@@ -27,9 +25,8 @@ namespace ExpSuite
                 szSound = Strings.Replace(szSound, ".wav", "", 1, -1, CompareMethod.Binary);
                 szHRTF = Strings.Replace(szHRTF, @"\", "#", 1, -1, CompareMethod.Binary);
                 szHRTF = Strings.Replace(szHRTF, ".mat", "", 1, -1, CompareMethod.Binary);
-                FileName = (INISettings.gszExpID + "_" + szSound + "a" + szAzi + "e" + szEle + "_" + szHRTF);
+                return INISettings.gszExpID + "_" + szSound + "a" + szAzi + "e" + szEle + "_" + szHRTF;
             }
-            return FileName;
         }
 
 
@@ -39,7 +36,6 @@ namespace ExpSuite
         public static string FileNameCH(ref int lRow, ref string szAzi, ref string szEle, string szHRTF, string szSound, ref int lNChannels, ref int[] lCorners,
             ref int lFLower, ref int lFUpper)
         {
-            string FileName;
             string szFileName;
             if ((Strings.InStr(1, szHRTF, "?", CompareMethod.Binary) > 0))
             {
@@ -68,19 +64,16 @@ namespace ExpSuite
                     szFileName = INISettings.gszExpID + "_" + szSound + "a" + szAzi + "e" + szEle + "_" + szHRTF + "_FLow_" + Proc.TStr(lFLower) + "_FUp_" + Proc.TStr(lFUpper) + "_" + Proc.TStr(lNChannels) + "channels";
                 }
             }
-            FileName = szFileName;
-            return FileName;
+            return szFileName;
         }
 
         public static string FileNameGPT(ref int lNumChan, ref int lGaussRate, ref double sAlpha, ref int lFLower, ref int lFUpper)
         {
-            string FileNameGPT;
             // Alpha is scaled by 100 for the name, e.g. 0.25 gives "_A25"; log12er sets alpha to
             // -1, which gives "_A-100". The frequency range is part of the name, so a new range
             // gets a parameter file of its own.
-            FileNameGPT = "N" + Proc.TStr(lNumChan) + "_GR" + Proc.TStr(lGaussRate) + "_A" + Proc.TStr(100.0 * sAlpha) +
+            return "N" + Proc.TStr(lNumChan) + "_GR" + Proc.TStr(lGaussRate) + "_A" + Proc.TStr(100.0 * sAlpha) +
                 "_FLow" + Proc.TStr(lFLower) + "_FUp" + Proc.TStr(lFUpper) + ".mat";
-            return FileNameGPT;
         }
 
         private static string MatlabString(string szText)
@@ -324,8 +317,7 @@ namespace ExpSuite
                     v = Strings.Split(szAzimuth, " ");
                     // Splitting on single spaces turns a double space into an empty part, which
                     // fails the numeric check.
-                    var loopTo2 = Proc.GetUbound(v);
-                    for (int j = 0; j <= loopTo2; j++)
+                    for (int j = 0; j <= Proc.GetUbound(v); j++)
                     {
                         if ((Information.IsNumeric(v[j]) == false))
                         {
@@ -341,8 +333,7 @@ namespace ExpSuite
                         return szMsg;
                     }
                     v = Strings.Split(szEle, " ");
-                    var loopTo3 = Proc.GetUbound(v);
-                    for (int j = 0; j <= loopTo3; j++)
+                    for (int j = 0; j <= Proc.GetUbound(v); j++)
                     {
                         if ((Information.IsNumeric(v[j]) == false))
                         {
@@ -606,12 +597,11 @@ namespace ExpSuite
                             // GetUbound returns the last index, so N+1 corners give N channels; a
                             // map with a single value gives zero channels.
                             lNChannels = Proc.GetUbound(szCorners);
-                            var loopTo4 = lNChannels;
-                            for (int j = 0; j <= loopTo4; j++)
+                            for (int j = 0; j <= lNChannels; j++)
                             {
                                 if ((Information.IsNumeric(szCorners[j]) == true))
                                 {
-                                    lCorners[j] = (int)Math.Round(Math.Round(Conversion.Val(szCorners[j]), 0));
+                                    lCorners[j] = (int)Math.Round(Conversion.Val(szCorners[j]));
                                 }
                                 else
                                 {
@@ -620,8 +610,7 @@ namespace ExpSuite
                                 }
                             }
                             // Equal neighbouring corners are refused as well as a decrease.
-                            var loopTo5 = lNChannels - 1;
-                            for (int j = 0; j <= loopTo5; j++)
+                            for (int j = 0; j <= lNChannels - 1; j++)
                             {
                                 if ((lCorners[j + 1] <= lCorners[j]))
                                 {
@@ -632,7 +621,6 @@ namespace ExpSuite
                         }
                     }
                     // This return skips the final return of szMsg, so any success path returns "".
-                    itm = null;
                     return "";
                 }
             }

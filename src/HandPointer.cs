@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace ExpSuite
 {
@@ -17,7 +16,6 @@ namespace ExpSuite
         // that gszViWoResponse contains the last response message.
         public static string GetResponse(ref double sAzi, ref double sEle)
         {
-            string szResult;
             string[] vntTokens;
 
             // This waits for the reply to the orientation query that OnResponse sends. It blocks
@@ -30,7 +28,7 @@ namespace ExpSuite
             while (!(Strings.Len(ViWo.gszViWoResponse) > 0 | FWintern.gblnCancel));
             if (FWintern.gblnCancel)
             {
-                szResult = "";
+                return "";
             }
             else
             {
@@ -44,17 +42,14 @@ namespace ExpSuite
                 }
                 else
                 {
-                    szResult = "Wrong response:" + ViWo.gszViWoResponse;
-                    return szResult;
+                    return "Wrong response:" + ViWo.gszViWoResponse;
                 }
-                szResult = "";
+                return "";
             }
-            return szResult;
         }
 
         public static string Prepare(ref string szText)
         {
-            string szResult;
             string szState;
 
             // Only one pointer is active at a time. Hiding the head pointer also removes its
@@ -64,23 +59,18 @@ namespace ExpSuite
             szState = "OK";
             SetState(ref szState);
             Show();
-            {
-                // The callback is installed last, after the pointer is visible.
-                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
-                withBlock.SetOnResponseCallback(new FWintern.OnResponseDelegate(OnResponse));
-            }
-            szResult = "";
-            return szResult;
+            // The callback is installed last, after the pointer is visible.
+            ExpSuite.My.MyProject.Forms.frmExp.SetOnResponseCallback(new FWintern.OnResponseDelegate(OnResponse));
+            return "";
         }
 
         public static string SetState(ref string szState)
         {
-            string szResult;
             int lIndex;
 
             if (!ViWo.gblnViWoLoaded)
             {
-                szResult = "";
+                return "";
             }
             else
             {
@@ -90,77 +80,69 @@ namespace ExpSuite
                 lIndex = ViWo.GetParameterIndex("POINTER: PROJECTION: COLOR " + szState);
                 if (lIndex < 0)
                 {
-                    szResult = "Parameter not found";
+                    return "Parameter not found";
                 }
                 else
                 {
                     ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
-                    szResult = "";
+                    return "";
                 }
             }
-            return szResult;
         }
 
         public static string Show()
         {
-            string szResult;
             int lIndex;
 
             // When ViWo is not loaded the method reports success without doing anything.
             if (!ViWo.gblnViWoLoaded)
             {
                 // this avoids error messages when running in test mode
-                szResult = "";
+                return "";
             }
             else
             {
                 lIndex = ViWo.GetParameterIndex("POINTER: SHOW");
                 if (lIndex < 0)
                 {
-                    szResult = "Parameter not found";
+                    return "Parameter not found";
                 }
                 else
                 {
-                    ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(1);
+                    ViWo.gviwoparParameters[lIndex].Value = "1";
                     ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
                     ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
-                    szResult = "";
+                    return "";
                 }
             }
-            return szResult;
         }
 
         public static string Hide()
         {
-            string szResult;
             int lIndex;
 
-            {
-                // The callback is removed even when ViWo is not loaded, so no further orientation
-                // queries are sent.
-                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
-                withBlock.SetOnResponseCallback(null);
-            }
+            // The callback is removed even when ViWo is not loaded, so no further orientation
+            // queries are sent.
+            ExpSuite.My.MyProject.Forms.frmExp.SetOnResponseCallback(null);
             if (!ViWo.gblnViWoLoaded)
             {
-                szResult = "";
+                return "";
             }
             else
             {
                 lIndex = ViWo.GetParameterIndex("POINTER: SHOW");
                 if (lIndex < 0)
                 {
-                    szResult = "Parameter not found";
+                    return "Parameter not found";
                 }
                 else
                 {
-                    ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(0);
+                    ViWo.gviwoparParameters[lIndex].Value = "0";
                     ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
                     ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
-                    szResult = "";
+                    return "";
                 }
             }
-            return szResult;
         }
 
         public static void OnResponse(int lResponse)
@@ -289,14 +271,11 @@ namespace ExpSuite
 
         private static void TimerStart(int lTimeOut)
         {
-            TimerCallback stcbTCB;
-
             // Any running timer is disposed first so that only one reset is ever pending.
             TimerStop();
-            stcbTCB = new TimerCallback(TimerElapsed);
             // This is a one-shot timer that fires once after lTimeOut ms. It runs on a thread-pool
             // thread with the timer as its state, so TimerElapsed sets the state off the UI thread.
-            mTimer = new System.Threading.Timer(stcbTCB);
+            mTimer = new System.Threading.Timer(new TimerCallback(TimerElapsed));
             mTimer.Change(lTimeOut, System.Threading.Timeout.Infinite);
         }
 

@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 namespace ExpSuite
 {
     internal static class HeadPointer
@@ -27,9 +26,9 @@ namespace ExpSuite
             {
                 // The tracker's angles are negated before use, and % keeps the sign, so the result
                 // lies in -360..360 rather than being wrapped to ±180.
-                sAzi = (double)(-sResult.sngA) % 360.0d;
-                sEle = (double)(-sResult.sngE) % 360.0d;
-                return (string)"";
+                sAzi = -sResult.sngA % 360.0d;
+                sEle = -sResult.sngE % 360.0d;
+                return "";
             }
         }
 
@@ -39,16 +38,16 @@ namespace ExpSuite
             int lIndex;
 
             if (!ViWo.gblnViWoLoaded)
-                return (string)"";
+                return "";
             lIndex = ViWo.GetParameterIndex("CROSSHAIR: COLOR " + szState);
             if (lIndex < 0)
             {
-                return (string)"Parameter not found";
+                return "Parameter not found";
             }
             else
             {
                 ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
-                return (string)"";
+                return "";
             }
         }
 
@@ -64,10 +63,7 @@ namespace ExpSuite
             szState = "OK";
             SetState(ref szState);
             Show();
-            {
-                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
-                withBlock.SetOnResponseCallback(new FWintern.OnResponseDelegate(OnResponse));
-            }
+            ExpSuite.My.MyProject.Forms.frmExp.SetOnResponseCallback(new FWintern.OnResponseDelegate(OnResponse));
         }
 
 
@@ -76,18 +72,18 @@ namespace ExpSuite
             int lIndex;
 
             if (!ViWo.gblnViWoLoaded)
-                return (string)"";
+                return "";
             lIndex = ViWo.GetParameterIndex("CROSSHAIR: SHOW CIRCLE");
             if (lIndex < 0)
             {
-                return (string)"Parameter not found";
+                return "Parameter not found";
             }
             else
             {
-                ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(1);
+                ViWo.gviwoparParameters[lIndex].Value = "1";
                 ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
                 ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
-                return (string)"";
+                return "";
             }
         }
 
@@ -95,26 +91,23 @@ namespace ExpSuite
         public static string Hide()
         {
             int lIndex;
-            {
-                var withBlock = ExpSuite.My.MyProject.Forms.frmExp;
-                // The callback is removed before the ViWo check, so this happens even in test
-                // mode.
-                withBlock.SetOnResponseCallback(null);
-            }
+            // The callback is removed before the ViWo check, so this happens even in test
+            // mode.
+            ExpSuite.My.MyProject.Forms.frmExp.SetOnResponseCallback(null);
 
             if (!ViWo.gblnViWoLoaded)
-                return (string)"";
+                return "";
             lIndex = ViWo.GetParameterIndex("CROSSHAIR: SHOW CIRCLE");
             if (lIndex < 0)
             {
-                return (string)"Parameter not found";
+                return "Parameter not found";
             }
             else
             {
-                ViWo.gviwoparParameters[lIndex].Value = Conversions.ToString(0);
+                ViWo.gviwoparParameters[lIndex].Value = "0";
                 ViWo.SendParameter(ViWo.gviwoparParameters[lIndex]);
                 ViWo.SendParameterToMIDI(ViWo.gviwoparParameters[lIndex]);
-                return (string)"";
+                return "";
             }
         }
 
@@ -207,16 +200,16 @@ namespace ExpSuite
                         TimerStop();
                         TimerStart(300);
                     }
-                    return (int)0;
+                    return 0;
                 }
                 else
                 {
                     szErr = "";
-                    return (int)1;
+                    return 1;
                 }
             }
 
-            return (int)1;
+            return 1;
         }
 
 
@@ -235,19 +228,16 @@ namespace ExpSuite
 
         private static void TimerStart(int lTimeOut)
         {
-            {
-                TimerStop();
-                var stcbTCB = new TimerCallback(TimerElapsed);
-                // This is a one-shot reset to OK after lTimeOut ms, running on a thread-pool
-                // thread with the timer as its state. Restarting it disposes the previous timer first.
-                mTimer = new System.Threading.Timer(stcbTCB);
-                mTimer.Change(lTimeOut, System.Threading.Timeout.Infinite);
-            }
+            TimerStop();
+            // This is a one-shot reset to OK after lTimeOut ms, running on a thread-pool
+            // thread with the timer as its state. Restarting it disposes the previous timer first.
+            mTimer = new System.Threading.Timer(new TimerCallback(TimerElapsed));
+            mTimer.Change(lTimeOut, System.Threading.Timeout.Infinite);
         }
 
         private static void TimerStop()
         {
-            if (!Information.IsNothing(mTimer))
+            if (mTimer != null)
             {
                 mTimer.Dispose();
                 mTimer = null;
