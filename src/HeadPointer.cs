@@ -8,10 +8,9 @@ namespace ExpSuite
         private static System.Threading.Timer mTimer;
         private static readonly object mTimerLock = new object();
 
-        // GetResponse fills sAzi And sEle with the result Of the last response message.
-        // This function Is called immediately after the interrogation. It waits For the
-        // response. Since all the commands before share the same callback it can be assumed
-        // that gszViWoResponse contains the last response message.
+        // GetResponse fills sAzi and sEle with the current orientation of the tracker's
+        // sensor 0. It is called immediately after the interrogation and waits for the tracker's
+        // answer, unlike the hand pointer, which reads the reply stored in gszViWoResponse.
         public static string GetResponse(ref double sAzi, ref double sEle)
         {
             Tracker.TrackerSensor sResult  = default;
@@ -147,8 +146,8 @@ namespace ExpSuite
                     sngE = sngE - 360.0d;
                 else if (sngE < -180.0d)
                     sngE = sngE + 360.0d;
-                // gbtlTrackerMin and gbtlTrackerMax are often invalid, since they are not loaded. If the corresponing flag is not set, set the values to 
-                // the actual coordinates.
+                // gtsTrackerMin and gtsTrackerMax are often invalid, since they are not loaded. If
+                // the corresponding flag is not set, the values are set to the actual coordinates.
 
                 double sngMinA;
                 // The head pointer uses entry 0 of the tracker limits. An unset flag (8 for
